@@ -493,6 +493,11 @@ namespace AppTestConsole
                     thepara.isGUITest = bGuiTest;
 
                     subTest.TestExited += new System.EventHandler<TestExitEventArgs>(SubTestExited);
+                    if (bGuiTest)
+                    {
+                        // Lets the GUI test's window come above the console while it runs.
+                        SetWindowF();
+                    }
                     bRet = subTest.Start(thepara);
                 }
                 catch (Exception ex)
