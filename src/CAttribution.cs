@@ -157,7 +157,7 @@ namespace AppTestConsole
             {
                 for (int j = 0; j < STRING_COUNT; j++)
                 {
-                    m_sStringAttribution[j] = "";
+                    m_sStringSection[j] = "";
                 }
 
                 e.ToString();
