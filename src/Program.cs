@@ -8,8 +8,6 @@ namespace AppTestConsole
         [STAThread]
         static void Main()
         {
-            Application.EnableVisualStyles();
-            Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new FormMain());
         }
     }
