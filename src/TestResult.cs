@@ -23,8 +23,6 @@ namespace AppTestConsole
         /// </summary>
         public bool Load(String sFile)
         {
-            m_listResult.Clear();
-
             if (File.Exists(sFile))
             {
                 foreach (String sLine in File.ReadAllLines(sFile))
