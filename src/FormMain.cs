@@ -60,8 +60,8 @@ namespace AppTestConsole
 
         private int m_iSectionCount;
         /// <summary>
-        /// Slot 0 holds the parent or single section; the code that launches tests reads only slot
-        /// 0.
+        /// Slot 0 holds the single section or a parent's first child; the code that launches tests
+        /// reads only slot 0.
         /// </summary>
         private String[,] m_saSection = new String[TEST_COUNT, SUB_COUNT + 1];
         /// <summary>
@@ -970,10 +970,10 @@ namespace AppTestConsole
                     {
                         sParent0 = sParentSection;
 
-                        // A new parent gets the next button index; its slot 0 gets the parent name
-                        // only, so the launch fields read from slot 0 stay empty.
+                        // A new parent gets the next button index; its first child takes slot 0,
+                        // which the button's caption and launch read.
                         iIndex = m_iSectionCount;
-                        iSubIndex = 1;
+                        iSubIndex = 0;
 
                         m_saSection[iIndex, 0] = sParentSection;
                         m_saSection[iIndex, iSubIndex] = sChildSection;

@@ -25,12 +25,13 @@ namespace AppTestConsole.Tests
                 "'Yes' 'Pass Test' 'DEV' '1' 'PassTest'",
                 "'Yes' 'Fail Test' 'DEV' '0' 'FailTest'",
                 "'No' 'Side Test' 'DEV' '1' 'SideTest'",
-                "'Third' 'Own Codes' 'DEV' 7 7 8 9")))
+                "'Third' 'Own Codes' 'DEV' 7 7 8 9",
+                "'Yes' 'Child Test' 'DEV' '1' 'Group.Child'")))
             {
                 Assert.True(ConsoleRun.WaitFor(() => run.Log.Contains("test: Fail")), run.Log);
-                Assert.Equal(new[] { "Fail=Test=0", "Own=Codes=1", "Pass=Test=1", "Side=Test=1" },
+                Assert.Equal(new[] { "Child=Test=1", "Fail=Test=0", "Own=Codes=1", "Pass=Test=1", "Side=Test=1" },
                     run.Saved.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).OrderBy(s => s));
-                foreach (String sSource in new[] { "PassTest", "FailTest", "SideTest", "OwnCodes" })
+                foreach (String sSource in new[] { "PassTest", "FailTest", "SideTest", "OwnCodes", "ChildTest" })
                 {
                     StartTime(run.Log, sSource);
                 }
