@@ -94,7 +94,7 @@ namespace AppTestConsole
         private int m_iCancel = -1;
 
         private bool[,] m_bTestDone = new bool[TEST_COUNT, SUB_COUNT + 1];
-        private bool[] m_isTestRuning = new bool[TEST_COUNT];
+        private bool[] m_isTestRunning = new bool[TEST_COUNT];
 
         private Thread[,] m_threadMultitask = new Thread[TEST_COUNT, SUB_COUNT + 1];
 
@@ -320,7 +320,7 @@ namespace AppTestConsole
                     m_bTestDone[iSection, iSub] = false;
                 }
 
-                m_isTestRuning[iSection] = false;
+                m_isTestRunning[iSection] = false;
             }
 
             // Runs before the per-test done flags are set below, so restored captions show even
@@ -390,9 +390,9 @@ namespace AppTestConsole
             // once.
             int index = System.Convert.ToInt32(((Button)sender).Name);
 
-            if (!m_isTestRuning[index])
+            if (!m_isTestRunning[index])
             {
-                m_isTestRuning[index] = true;
+                m_isTestRunning[index] = true;
 
                 StartSingleSubTest(index);
             }
@@ -441,15 +441,15 @@ namespace AppTestConsole
             if (m_iaSupportMultitask[index, 0] == 3)
             {
                 String[] saParameter = sAppPara.Split(' ');
-                int iptr = saParameter.Length;
+                int iWordCount = saParameter.Length;
 
-                int.TryParse(saParameter[iptr - 3], out m_iPass);
-                int.TryParse(saParameter[iptr - 2], out m_iFail);
-                int.TryParse(saParameter[iptr - 1], out m_iCancel);
+                int.TryParse(saParameter[iWordCount - 3], out m_iPass);
+                int.TryParse(saParameter[iWordCount - 2], out m_iFail);
+                int.TryParse(saParameter[iWordCount - 1], out m_iCancel);
 
                 sAppPara = "";
 
-                for (int iPara = 0; iPara < iptr - 3; iPara++)
+                for (int iPara = 0; iPara < iWordCount - 3; iPara++)
                 {
                     sAppPara += saParameter[iPara];
                     sAppPara += " ";
@@ -604,15 +604,15 @@ namespace AppTestConsole
             if (m_iaSupportMultitask[index, 0] == 3)
             {
                 String[] saParameter = AppPara.Split(' ');
-                int iptr = saParameter.Length;
+                int iWordCount = saParameter.Length;
 
-                int.TryParse(saParameter[iptr - 3], out m_iPass);
-                int.TryParse(saParameter[iptr - 2], out m_iFail);
-                int.TryParse(saParameter[iptr - 1], out m_iCancel);
+                int.TryParse(saParameter[iWordCount - 3], out m_iPass);
+                int.TryParse(saParameter[iWordCount - 2], out m_iFail);
+                int.TryParse(saParameter[iWordCount - 1], out m_iCancel);
 
                 AppPara = "";
 
-                for (int iPara = 0; iPara < iptr - 3; iPara++)
+                for (int iPara = 0; iPara < iWordCount - 3; iPara++)
                 {
                     AppPara += saParameter[iPara];
                     AppPara += " ";
@@ -654,7 +654,7 @@ namespace AppTestConsole
             m_testresult.Save(m_sTestResultFile);
 
             m_bTestDone[index, 0] = true;
-            m_isTestRuning[index] = false;
+            m_isTestRunning[index] = false;
 
             if (isGUITest)
             {
