@@ -412,16 +412,13 @@ namespace AppTestConsole
         /// Launches the test's program; if it cannot start, the test is recorded right away as a
         /// fail so the sequence still moves on.
         /// </summary>
-        private bool DoSubTest(Button sender, bool bGuiTest)
+        private bool DoSubTest(Button button, bool bGuiTest)
         {
             bool bRet = false;
 
-            Button button = sender;
-            Color color = sender.BackColor;
+            int index = System.Convert.ToInt32(button.Name);
 
-            int index = System.Convert.ToInt32(sender.Name);
-
-            String text = sender.Text;
+            String text = button.Text;
 
             // Strips any earlier result suffix so the caption and log source show only the test
             // name.
@@ -663,8 +660,7 @@ namespace AppTestConsole
                 this.Invoke(swd);
             }
 
-            String strText = testButton.Text;
-            String sButtonText = strText.Replace("\nTesting", "");
+            String sButtonText = testButton.Text.Replace("\nTesting", "");
 
             if (iRet == 1)
             {
