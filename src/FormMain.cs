@@ -361,9 +361,8 @@ namespace AppTestConsole
         }
 
         /// <summary>
-        /// Returns the text between the first "=" and the first "|"; gives "" when "|" comes first,
-        /// and also when there is no "=" but "|" is at position 0 or later... or when neither is
-        /// present.
+        /// Returns the text between the first "=" and the first "|", or before "|" when there is no
+        /// "="; gives "" when "|" is missing or comes first.
         /// </summary>
         private String GetAttrValue(String str)
         {
@@ -858,23 +857,23 @@ namespace AppTestConsole
                     break;
                 }
 
-                // get GUITest, to do = true ->
+                // get GUITest ->
                 iPos = str.IndexOf("\"" + " ");
                 sGUITest = str.Substring(0, iPos).Trim().Replace("\"", "");
                 str = str.Substring(iPos + 1).Trim();
 
                 listAttr.Add(sGUITest);
-                // get GUITest, to do = true <-
+                // get GUITest <-
 
-                // get title, to do = true ->
+                // get title ->
                 iPos = str.IndexOf("\"" + " ");
                 sText = str.Substring(0, iPos).Trim().Replace("\"", "");
                 str = str.Substring(iPos + 1).Trim();
 
                 listText.Add(sText);
-                // get title, to do = true <-
+                // get title <-
 
-                // get executable application name and its parameter, to do = true ->
+                // get executable application name and its parameter ->
                 String sApp;
 
                 // "Third" lines have no section field, so the title is the section name.
@@ -940,7 +939,7 @@ namespace AppTestConsole
                         m_saSection[iIndex, iSubIndex] = sChildSection;
                         m_iaSection[iIndex, iSubIndex] = 100;
 
-                        // 0: GUITest = true, to do 
+                        // 0: GUITest = true
                         if (listAttr[i].IndexOf(RUN_GUI_NO) >= 0) // running  no  GUItest
                         {
                             m_iaSupportMultitask[iIndex, iSubIndex] = 1;
@@ -977,7 +976,7 @@ namespace AppTestConsole
                         m_iaSection[iIndex, 0] = 100;
                         m_iaSection[iIndex, iSubIndex] = 100;
 
-                        // 0: GUITest = true, to do 
+                        // 0: GUITest = true
                         if (listAttr[i].IndexOf(RUN_GUI_NO) >= 0) // running  no  GUItest
                         {
                             m_iaSupportMultitask[iIndex, iSubIndex] = 1;
@@ -1006,7 +1005,7 @@ namespace AppTestConsole
 
                     m_iaSection[m_iSectionCount, 0] = 100;
 
-                    // 0: GUITest = true, to do 
+                    // 0: GUITest = true
                     if (listAttr[i].IndexOf(RUN_GUI_NO) >= 0) // running  no  GUItest
                     {
                         m_iaSupportMultitask[m_iSectionCount, 0] = 1;
