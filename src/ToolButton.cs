@@ -52,7 +52,7 @@ namespace AppTestConsole
         
         private void doubleClickTimer_Tick(object sender, EventArgs e)
         {
-            this.milliseconds = (this.milliseconds + ToolButton.clickCheckInterval);
+            this.milliseconds += ToolButton.clickCheckInterval;
             if (this.milliseconds >= SystemInformation.DoubleClickTime)
             {
                 this.doubleClickTimer.Stop();
